@@ -1,0 +1,40 @@
+using Newtonsoft.Json;
+using Server.System;
+
+namespace Server.Service
+{
+    public class AwakeTest : AbstractService
+    {
+        private AwakeTestReq req;
+        public override string Process()
+        {
+            return makeResp();
+        }
+        public override Protocol ProtocolValue() => Protocol.Test;
+        public override Req Requst(string json)
+        {
+            req = JsonConvert.DeserializeObject<AwakeTestReq>(json)!;
+            return req;
+        }
+        private string makeResp()
+        {
+            AwakeTestResp resp = new AwakeTestResp();
+            resp.status = 200;
+
+            string json = resp.ToJson();
+            return json;
+        }
+    }
+    #region Json
+    public class AwakeTestReq : Req
+    {
+        public override bool IsReceivedAllField()
+        {
+            return true;
+        }
+    }
+    public class AwakeTestResp : Resp
+    {
+    }
+    #endregion
+}
