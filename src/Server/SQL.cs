@@ -330,4 +330,234 @@ namespace Server.SQL
             return null;
         }
     }
+
+    [Table("deck_info", Schema = "gamedb")]
+    public class DeckInfo
+    {
+        public long id { get; set; }
+        [JsonIgnore]
+        public long user_id { get; set; }
+        public int deck_type { get; set; }
+        public long deck_unit0_id { get; set; }
+        public long deck_unit1_id { get; set; }
+        public long deck_unit2_id { get; set; }
+        public long deck_unit3_id { get; set; }
+        public long deck_unit4_id { get; set; }
+        public long deck_unit5_id { get; set; }
+        public long deck_unit6_id { get; set; }
+        public long deck_unit7_id { get; set; }
+        public long deck_unit8_id { get; set; }
+    }
+    public class DeckInfoSQL : SQL<DeckInfo>
+    {
+        public override DbSet<DeckInfo> table { get; set; }
+
+        public void Update(DeckInfo deckInfo)
+        {
+            table.Update(deckInfo);
+        }
+        public override List<DeckInfo> SelectUid(long user_id)
+        {
+            return table.Where(data => data.user_id == user_id).ToList();
+        }
+    }
+
+    [Table("deck_unit_info", Schema = "gamedb")]
+    public class DeckUnitInfo
+    {
+        public long id { get; set; }
+        [JsonIgnore]
+        public long user_id { get; set; }
+        public long unit_data_id { get; set; }
+        public long equip0_id { get; set; }
+        public long equip1_id { get; set; }
+        public long equip2_id { get; set; }
+        public long equip3_id { get; set; }
+        public long equip4_id { get; set; }
+        public long equip5_id { get; set; }
+    }
+    public class DeckUnitInfoSQL : SQL<DeckUnitInfo>
+    {
+        public override DbSet<DeckUnitInfo> table { get; set; }
+
+        public DeckUnitInfo SelectItem(long user_id, long id)
+        {
+            return table.SingleOrDefault(data => data.user_id == user_id && data.id == id);
+        }
+        public void Update(DeckUnitInfo deckUnitInfo)
+        {
+            table.Update(deckUnitInfo);
+        }
+        public override List<DeckUnitInfo> SelectUid(long user_id)
+        {
+            return table.Where(data => data.user_id == user_id).ToList();
+        }
+    }
+
+    [Table("equipment", Schema = "gamedb")]
+    public class Equipment
+    {
+        public long id { get; set; }
+        [JsonIgnore]
+        public long user_id { get; set; }
+        public long equipment_data_id { get; set; }
+        public long equip_unit { get; set; }
+        public int rand_stats { get; set; }
+    }
+    public class EquipmentSQL : SQL<Equipment>
+    {
+        public override DbSet<Equipment> table { get; set; }
+
+        public Equipment SelectItem(long user_id, long id)
+        {
+            return table.SingleOrDefault(data => data.user_id == user_id && data.id == id);
+        }
+        public void Update(Equipment equipment)
+        {
+            table.Update(equipment);
+        }
+        public override List<Equipment> SelectUid(long user_id)
+        {
+            return table.Where(data => data.user_id == user_id).ToList();
+        }
+    }
+
+    [Table("consumable_item", Schema = "gamedb")]
+    public class ConsumableItem
+    {
+        public long id { get; set; }
+        [JsonIgnore]
+        public long user_id { get; set; }
+        public long consumable_item_data_id { get; set; }
+        public int count { get; set; }
+    }
+    public class ConsumableItemSQL : SQL<ConsumableItem>
+    {
+        public override DbSet<ConsumableItem> table { get; set; }
+
+        public override List<ConsumableItem> SelectUid(long user_id)
+        {
+            return table.Where(data => data.user_id == user_id).ToList();
+        }
+    }
+
+    [Table("etc_item", Schema = "gamedb")]
+    public class EtcItem
+    {
+        public long id { get; set; }
+        [JsonIgnore]
+        public long user_id { get; set; }
+        public long etc_item_data_id { get; set; }
+        public int count { get; set; }
+    }
+    public class EtcItemSQL : SQL<EtcItem>
+    {
+        public override DbSet<EtcItem> table { get; set; }
+
+        public override List<EtcItem> SelectUid(long user_id)
+        {
+            return table.Where(data => data.user_id == user_id).ToList();
+        }
+    }
+
+    [Table("dynamic_data", Schema = "gamedb")]
+    public class DynamicData
+    {
+        public long id { get; set; }
+        public string name { get; set; }
+        public string value { get; set; }
+    }
+    public class DynamicDataSQL : SQL<DynamicData>
+    {
+        public override DbSet<DynamicData> table { get; set; }
+
+        public DynamicData SelectName(string name)
+        {
+            return table.SingleOrDefault(data => data.name == name);
+        }
+        public void Update(long id, string value)
+        {
+            table.Find(id).value = value;
+            SaveChanges();
+        }
+        public override List<DynamicData> SelectUid(long user_id)
+        {
+            return null;
+        }
+    }
+
+    public class RandomRewardData
+    {
+        [Key]
+        public long index { get; set; }
+        public int group { get; set; }
+        public int reward { get; set; }
+        public int prob { get; set; }
+        public eRewardItemType reward_item_type { get; set; }
+        public int return_count { get; set; }
+    }
+
+    public class EquipmentData
+    {
+        [Key]
+        public long index { get; set; }
+        public int part { get; set; }
+    }
+    public class EquipmentDataExcel
+    {
+        public string sheetName = "EquipmentData";
+
+        Dictionary<long, EquipmentData> equipmentData;
+
+        public EquipmentData getEquipmentData(long key)
+        {
+            return equipmentData[key];
+        }
+        public void init(Sheet data)
+        {
+            equipmentData = new Dictionary<long, EquipmentData>();
+            foreach (var value in data.dicViewer)
+            {
+                EquipmentData _data = new EquipmentData();
+
+                _data.index = value.Key;
+
+                _data.part = (int)value.Value["part"];
+                equipmentData.Add(value.Key, _data);
+            }
+        }
+    }
+
+    public class ConsumableItemData
+    {
+        [Key]
+        public long index { get; set; }
+        public eItemType item_type { get; set; }
+        public int reward { get; set; }
+    }
+    public class ConsumableItemDataExcel
+    {
+        public string sheetName = "ConsumableItemData";
+
+        Dictionary<long, ConsumableItemData> consumableItemData;
+
+        public ConsumableItemData getConsumableItemData(long key)
+        {
+            return consumableItemData[key];
+        }
+        public void init(Sheet data)
+        {
+            consumableItemData = new Dictionary<long, ConsumableItemData>();
+            foreach (var value in data.dicViewer)
+            {
+                ConsumableItemData _data = new ConsumableItemData();
+
+                _data.index = value.Key;
+
+                _data.item_type = (eItemType)value.Value["item_type"];
+                _data.reward = (int)value.Value["reward"];
+                consumableItemData.Add(value.Key, _data);
+            }
+        }
+    }
 }

@@ -22,5 +22,7 @@ public enum eItemType
 {
     exp = 1,
     package,
-    random
+    random,
+    consumable_fixed_option,
+    gacha
 }
