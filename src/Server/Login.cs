@@ -76,6 +76,7 @@ namespace Server.Service
                 deck.deck_unit7_id = itemManager.box.deckUnitInfo[7].id;
                 deck.deck_unit8_id = itemManager.box.deckUnitInfo[8].id;
                 Statics.deckInfoSQL.Insert(deck);
+                Statics.deckInfoSQL.SaveChanges();
 
                 deckInfo = new List<DeckInfo>() { deck };
             }

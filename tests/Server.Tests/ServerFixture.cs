@@ -51,6 +51,11 @@ public class ServerFixture : IDisposable
         return JObject.Parse(response.Content.ReadAsStringAsync().Result);
     }
 
+    public JObject NewUser()
+    {
+        return Post(Protocol.Login, new { mail = $"{Guid.NewGuid():N}@test", uuid = "" });
+    }
+
     public void Dispose()
     {
         factory.Dispose();
