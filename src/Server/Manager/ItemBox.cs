@@ -151,7 +151,7 @@ namespace Server.Manager
             {
                 addConsumableItem.Add(item);
             }
-            else
+            else if (addConsumableItem[addIndex] != _consumableItem[index]) // a new item stands in both lists: counted once
             {
                 addConsumableItem[addIndex].count += item.count;
             }
@@ -187,7 +187,7 @@ namespace Server.Manager
             {
                 addEtcItem.Add(item);
             }
-            else
+            else if (addEtcItem[addIndex] != _etcItem[index]) // a new item stands in both lists: counted once
             {
                 addEtcItem[addIndex].count += item.count;
             }
