@@ -51,6 +51,7 @@ namespace Server.HTML
         <div id='roulette' style='display: none;' onclick='spinRoulette()'>Click to Spin!</div>
         <form id='spinForm' method='post' action='/spin/random' style='display: none;'>
             <input type='hidden' name='selectedText' id='selectedTextInput'>
+            <button type='submit'>Submit</button>
         </form>
     </div>
     <script>
