@@ -2,6 +2,7 @@ using System.IO.Compression;
 using System.Text;
 using Newtonsoft.Json.Linq;
 using Npgsql;
+using Server.Git;
 using Server.System;
 using Xunit;
 
@@ -29,6 +30,20 @@ public class GameDataTests(ServerFixture server)
         Assert.Equal(20001, Statics.rewardExcel.getRewardData(6).return_item);
         Assert.Equal(1, Statics.consumableItemExcel.getConsumableItemData(30003).reward);
         Assert.Equal(3, Statics.randomRewardExcel.getRandomRewardDataGroup(1).Count);
+    }
+
+    [Fact]
+    public void ExcelSQL_UploadsASheetWithNoRowsBesideTheOthers()
+    {
+        var rows = new Dictionary<long, Dictionary<string, object>> { [1] = new() { ["index"] = 1L, ["name"] = "one" } };
+        new ExcelSQL([new Sheet("EmptyData", ["index", "name"], ["server", "server"], ["long", "string"], new()),
+            new Sheet("FullData", ["index", "name"], ["server", "server"], ["long", "string"], rows)]).DataUpdate();
+
+        using var connection = new NpgsqlConnection(Statics.EXCEL_SQL_URL);
+        connection.Open();
+        Assert.Equal(0L, new NpgsqlCommand("SELECT count(*) FROM excel.emptydata", connection).ExecuteScalar());
+        Assert.Equal("one", new NpgsqlCommand("SELECT name FROM excel.fulldata", connection).ExecuteScalar());
+        new XlsxToJson().ChangeScript();                               // the start's sheets back for the other tests
     }
 
     static List<string> ColumnNames(NpgsqlConnection connection, string table)

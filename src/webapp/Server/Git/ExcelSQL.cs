@@ -89,6 +89,7 @@ public class ExcelSQL
 
                     var first = true;
                     insertQuery.Append(tableQuery.ToString());
+                    if (sheets[x].dicViewer.Count == 0) continue;
                     insertQuery.Append(basicInsertQuery);
                     insertQuery.Append(sheets[x].name);
                     insertQuery.Append(variableQuery.ToString());
