@@ -18,7 +18,7 @@ namespace Server.Service
             List<DeckInfo> deckInfo = null;
             ItemManager itemManager = null;
 
-            if (req.uuid == "")
+            if (string.IsNullOrEmpty(req.uuid))
             {
                 user = Statics.userSQL.SelectMail(req.mail);
 
@@ -43,7 +43,7 @@ namespace Server.Service
             // 신규 유저 생성
             if (user == null)
             {
-                if (req.mail == "")
+                if (string.IsNullOrEmpty(req.mail))
                 {
                     throw new RuntimeException("Not User", Error.nodata);
                 }

@@ -11,7 +11,7 @@ public class LoginTests(ServerFixture server)
     public void Login_NewAccountThenByUuidAndByMail()
     {
         string mail = $"{Guid.NewGuid():N}@test";
-        JObject created = server.Post(Protocol.Login, new { mail, uuid = "" });
+        JObject created = server.Post(Protocol.Login, new { mail });
 
         Assert.Equal(200, (int)created["status"]);
         Assert.True((bool)created["new_user"]);
@@ -30,7 +30,7 @@ public class LoginTests(ServerFixture server)
         Assert.InRange(shops[10002] - now, TimeSpan.Zero, TimeSpan.FromDays(7));
         Assert.Equal(new DateTime(now.AddMonths(1).Year, now.AddMonths(1).Month, 1, 0, 0, 0, DateTimeKind.Utc), shops[10003].ToUniversalTime());
 
-        foreach (JObject again in new[] { server.Post(Protocol.Login, new { uuid = (string)created["uuid"] }), server.Post(Protocol.Login, new { mail, uuid = "" }) })
+        foreach (JObject again in new[] { server.Post(Protocol.Login, new { uuid = (string)created["uuid"] }), server.Post(Protocol.Login, new { mail, uuid = "" }), server.Post(Protocol.Login, new { mail }) })
         {
             Assert.False((bool)again["new_user"]);
             Assert.Equal((string)created["uuid"], (string)again["uuid"]);
@@ -46,6 +46,7 @@ public class LoginTests(ServerFixture server)
         Assert.Equal((int)Error.errordata, (int)server.Post(Protocol.Login, new { })["status"]);
         Assert.Equal((int)Error.nodata, (int)server.Post(Protocol.Login, new { uuid = Guid.NewGuid().ToString() })["status"]);
         Assert.Equal((int)Error.nodata, (int)server.Post(Protocol.Login, new { mail = "", uuid = "" })["status"]);
+        Assert.Equal((int)Error.nodata, (int)server.Post(Protocol.Login, new { uuid = "" })["status"]);
     }
 }
 
