@@ -32,7 +32,7 @@ namespace Server.Service
                     if (!user.buyCash(data.buy)) throw new RuntimeException("Not cash", Error.nogold);
                     break;
                 case eBuyType.money:
-                    break;
+                    throw new RuntimeException("Not paid", Error.nogold); // no store payment check here, so a real-money item is not granted
                 default:
                     throw new RuntimeException("Not case", Error.nodata);
             }

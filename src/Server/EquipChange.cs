@@ -33,6 +33,20 @@ namespace Server.Service
 
             if (req.is_equipment)
             {
+                if (equip.equip_unit != 0 && equip.equip_unit != deck.id)
+                {
+                    DeckUnitInfo prev_deck = Statics.deckUnitInfoSQL.SelectItem(user.id, equip.equip_unit);
+                    switch (equip_data.part)
+                    {
+                        case 0: prev_deck.equip0_id = 0; break;
+                        case 1: prev_deck.equip1_id = 0; break;
+                        case 2: prev_deck.equip2_id = 0; break;
+                        case 3: prev_deck.equip3_id = 0; break;
+                        case 4: prev_deck.equip4_id = 0; break;
+                        case 5: prev_deck.equip5_id = 0; break;
+                    }
+                    Statics.deckUnitInfoSQL.Update(prev_deck);
+                }
                 switch (equip_data.part)
                 {
                     case 0:

@@ -15,12 +15,11 @@ public class BuyShopItemTests(ServerFixture server)
     public void BuyShopItem_PaysEachBuyTypeAndSavesTheReward()
     {
         string uuid = (string)server.NewUser()["uuid"];
+        server.GiveGoldAndCash(uuid);
 
-        Assert.Equal(1000, (int)Buy(uuid, 1001)["gold"]);           // money: gold 1000
         JObject withGold = Buy(uuid, 1003);                         // gold 1000: 2 x equipment 20001
-        Assert.Equal(0, (int)withGold["gold"]);
+        Assert.Equal((0, 500), ((int)withGold["gold"], (int)withGold["cash"]));
         Assert.Equal([20001L, 20001L], withGold["equipment"].Select(item => (long)item["equipment_data_id"]));
-        Assert.Equal(500, (int)Buy(uuid, 1002)["cash"]);            // money: 500 free cash
         JObject withCash = Buy(uuid, 1004);                         // cash 500: equipment 20002
         Assert.Equal(0, (int)withCash["cash"]);
         Assert.Equal(20002, (long)Assert.Single(withCash["equipment"])["equipment_data_id"]);
@@ -31,12 +30,16 @@ public class BuyShopItemTests(ServerFixture server)
     }
 
     [Fact]
-    public void BuyShopItem_RefusesWhenGoldOrCashIsShort()
+    public void BuyShopItem_RefusesWhenGoldOrCashIsShortOrTheItemIsForRealMoney()
     {
         string uuid = (string)server.NewUser()["uuid"];
+        Assert.Equal((int)Error.nogold, (int)Buy(uuid, 1001)["status"]);   // money: gold 1000, never paid here
+        Assert.Equal((int)Error.nogold, (int)Buy(uuid, 1002)["status"]);   // money: 500 free cash
         Assert.Equal((int)Error.nogold, (int)Buy(uuid, 1003)["status"]);
         Assert.Equal((int)Error.nogold, (int)Buy(uuid, 1004)["status"]);
-        Assert.Empty(server.Post(Protocol.Login, new { uuid })["equipment"]);
+        JObject login = server.Post(Protocol.Login, new { uuid });
+        Assert.Equal((0, 0), ((int)login["gold"], (int)login["cash"]));
+        Assert.Empty(login["equipment"]);
     }
 
     [Fact]

@@ -43,7 +43,8 @@ public class EquipChangeTests(ServerFixture server)
     {
         JObject user = server.NewUser();
         string uuid = (string)user["uuid"];
-        foreach (long shopItemIndex in new long[] { 1001, 1003, 1002, 1004 })
+        server.GiveGoldAndCash(uuid);
+        foreach (long shopItemIndex in new long[] { 1003, 1004 })
             server.Post(Protocol.BuyShopItem, new { uuid, shopItemIndex });
         long[] equipment = server.Post(Protocol.Login, new { uuid })["equipment"]
             .OrderBy(item => (long)item["equipment_data_id"]).Select(item => (long)item["id"]).ToArray();
@@ -51,7 +52,7 @@ public class EquipChangeTests(ServerFixture server)
     }
 
     [Fact]
-    public void EquipChange_EquipsSwapsTheSlotAndTakesOff()
+    public void EquipChange_EquipsSwapsTheSlotMovesToAnotherUnitAndTakesOff()
     {
         (string uuid, long unit_id, long[] equipment) = UserWithEquipment();
 
@@ -68,7 +69,12 @@ public class EquipChangeTests(ServerFixture server)
         Assert.Equal(equipment[2], (long)login["deck_unit"].Single(unit => (long)unit["id"] == unit_id)["equip0_id"]);
         Assert.Equal([unit_id], login["equipment"].Select(item => (long)item["equip_unit"]).Where(equip_unit => equip_unit != 0));
 
-        JObject off = server.Post(Protocol.EquipChange, new { uuid, unit_id, equipment_id = equipment[2], is_equipment = false });
+        long other_unit = (long)login["deck_unit"].First(unit => (long)unit["id"] != unit_id)["id"];
+        Assert.Equal(other_unit, (long)server.Post(Protocol.EquipChange, new { uuid, unit_id = other_unit, equipment_id = equipment[2], is_equipment = true })["equipment"]["equip_unit"]);
+        Assert.Equal([(other_unit, equipment[2])], server.Post(Protocol.Login, new { uuid })["deck_unit"]
+            .Where(unit => (long)unit["equip0_id"] != 0).Select(unit => ((long)unit["id"], (long)unit["equip0_id"])));
+
+        JObject off = server.Post(Protocol.EquipChange, new { uuid, unit_id = other_unit, equipment_id = equipment[2], is_equipment = false });
         Assert.Equal((0L, 0L), ((long)off["equipment"]["equip_unit"], (long)off["deck_unit_info"]["equip0_id"]));
     }
 

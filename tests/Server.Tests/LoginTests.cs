@@ -62,7 +62,7 @@ public class NicknameChangeTests(ServerFixture server)
         Assert.Equal(200, (int)first["status"]);
         Assert.Equal(0, (int)first["cash"]);
 
-        server.Post(Protocol.BuyShopItem, new { uuid, shopItemIndex = 1002 }); // 500 free cash
+        server.GiveGoldAndCash(uuid);                                     // 500 free cash
         JObject second = server.Post(Protocol.NicknameChange, new { uuid, newNickname = "Hero 2" });
         Assert.Equal("Hero 2", (string)second["nickname"]);
         Assert.Equal(400, (int)second["cash"]);

@@ -2,6 +2,7 @@ using System.Diagnostics;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Server.System;
 using Xunit;
 
 namespace Server.Tests;
@@ -54,6 +55,15 @@ public class ServerFixture : IDisposable
     public JObject NewUser()
     {
         return Post(Protocol.Login, new { mail = $"{Guid.NewGuid():N}@test", uuid = "" });
+    }
+
+    // What the money shop items 1001 and 1002 give once paid: gold 1000 and 500 free cash.
+    public void GiveGoldAndCash(string uuid)
+    {
+        Server.SQL.User user = Statics.userSQL.SelectUuid(uuid);
+        user.gold += 1000;
+        user.free_cash += 500;
+        Statics.userSQL.SaveChanges();
     }
 
     public void Dispose()
