@@ -2,7 +2,6 @@ using NLog;
 using Server.Manager;
 using Server.SQL;
 using Server.System;
-using static System.Runtime.Intrinsics.X86.X86Base;
 
 namespace Server.Service
 {

@@ -2,7 +2,6 @@ using NLog;
 using Server.SQL;
 using Server.System;
 using System.Security.Cryptography;
-using static System.Runtime.Intrinsics.X86.X86Base;
 
 namespace Server.Service
 {
