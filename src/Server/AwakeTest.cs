@@ -21,8 +21,7 @@ namespace Server.Service
             AwakeTestResp resp = new AwakeTestResp();
             resp.status = 200;
 
-            string json = resp.ToJson();
-            return json;
+            return resp.ToJson();
         }
     }
     #region Json

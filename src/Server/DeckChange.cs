@@ -21,9 +21,8 @@ namespace Server.Service
             for (int i = 0; i < req.deck_unit.Length; i++)
             {
                 if (req.deck_unit[i] == 0) continue;
-                int idx = -1;
                 long unit_id = req.deck_unit[i];
-                idx = units.FindIndex(data => data.id == unit_id);
+                int idx = units.FindIndex(data => data.id == unit_id);
                 if (idx == -1) throw new RuntimeException("Not Unit", Error.nodata);
             }
 

@@ -247,9 +247,7 @@ namespace Server.Service
             List<ShopItem> shopItem = Statics.shopItemSQL.SelectUid(user.id);
 
 
-            string resp = makeResp(user, dynamicData, deckInfo, itemManager, newUser, resetShopItem, shopItem);
-
-            return resp;
+            return makeResp(user, dynamicData, deckInfo, itemManager, newUser, resetShopItem, shopItem);
         }
         public override Protocol ProtocolValue() => Protocol.Login;
         public override Req Requst(string json)
@@ -279,8 +277,7 @@ namespace Server.Service
 
             resp.status = 200;
 
-            string json = resp.ToJson();
-            return json;
+            return resp.ToJson();
         }
     }
     #region Json

@@ -46,9 +46,7 @@ namespace Server.Service
             // 모든 검사를 통과한 경우에만 닉네임 변경
             user.nickname = newNickname;
 
-            string resp = makeResp(user);
-
-            return resp;
+            return makeResp(user);
         }
         public override Protocol ProtocolValue() => Protocol.NicknameChange;
         public override Req Requst(string json)
@@ -65,8 +63,7 @@ namespace Server.Service
             resp.nickname = user.nickname;
             resp.cash = (ulong)(user.free_cash + user.pay_cash);
 
-            string json = resp.ToJson();
-            return json;
+            return resp.ToJson();
         }
     }
     #region Json

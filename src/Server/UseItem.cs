@@ -21,8 +21,7 @@ namespace Server.Service
             UseItemResp resp = new UseItemResp();
             resp.status = 200;
 
-            string json = resp.ToJson();
-            return json;
+            return resp.ToJson();
         }
     }
     #region Json

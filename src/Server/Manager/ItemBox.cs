@@ -93,7 +93,6 @@ namespace Server.Manager
         public bool Add(DeckUnitInfo item)
         {
             int index = _deckUnitInfo.FindIndex((n) => n.unit_data_id == item.unit_data_id);
-            int addIndex = addDeckUnitInfo.FindIndex((n) => n.unit_data_id == item.unit_data_id);
 
             if (index == -1)
             {

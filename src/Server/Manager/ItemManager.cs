@@ -140,8 +140,7 @@ namespace Server.Manager
                             {
                                 Random crandom = new Random();
 
-                                int temp = rewardData[i].return_count * count;
-                                for (int j = 0; j < temp; j++)
+                                for (int j = 0; j < rewardData[i].return_count * count; j++)
                                 {
                                     Equipment item = new Equipment();
                                     item.user_id = user.id;
@@ -247,8 +246,7 @@ namespace Server.Manager
                             break;
                         case eRewardItemType.equipment:
                             {
-                                int temp = rewardData[select].return_count;
-                                for (int j = 0; j < temp; j++)
+                                for (int j = 0; j < rewardData[select].return_count; j++)
                                 {
                                     Equipment item = new Equipment();
                                     item.user_id = user.id;

@@ -142,8 +142,7 @@ public abstract class AbstractGit
 
     public void DataSet()
     {
-        var index = -1;
-        index = sheets.FindIndex(n => n.name == Statics.equipmentExcel.sheetName);
+        var index = sheets.FindIndex(n => n.name == Statics.equipmentExcel.sheetName);
         if (index != -1)
             Statics.equipmentExcel.init(sheets[index]);
         index = sheets.FindIndex(n => n.name == Statics.randomRewardExcel.sheetName);

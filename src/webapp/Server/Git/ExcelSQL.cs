@@ -32,13 +32,12 @@ public class ExcelSQL
                 var basicInsertQuery = "INSERT INTO excel." ;
                 
                 StringBuilder tableQuery;
-                StringBuilder variableQuery = new StringBuilder();;
+                StringBuilder variableQuery;
 
                 // 스키마 초기화
                 ExecuteNonQuery(connection, "DROP SCHEMA excel CASCADE;" +
                                             "CREATE SCHEMA excel AUTHORIZATION manager;");
                 
-                insertQuery = new StringBuilder();
                 for (int x = 0; x < sheets.Count; x++)
                 {
                     //테이블 생성 쿼리
