@@ -19,7 +19,7 @@ namespace Server.Service
         private string makeResp()
         {
             AwakeTestResp resp = new AwakeTestResp();
-            resp.status = 200;
+            resp.status = (int)Error.success;
 
             return resp.ToJson();
         }

@@ -21,7 +21,7 @@ namespace Server.Service
         private string makeResp()
         {
             BuyShopGachaResp response = new BuyShopGachaResp();
-            response.status = 200;
+            response.status = (int)Error.success;
             return response.ToJson();
         }
 

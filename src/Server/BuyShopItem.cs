@@ -53,7 +53,7 @@ namespace Server.Service
         private string makeResp( SQL.User user, ItemManager itemManager)
         {
             BuyShopItemResp response = new BuyShopItemResp();
-            response.status = 200;
+            response.status = (int)Error.success;
             response.gold = user.gold;
             response.cash = user.free_cash  + user.pay_cash;
 

@@ -74,7 +74,7 @@ namespace Server.Service
         private string makeResp(DeckInfo changeDeck)
         {
             DeckChangeResp response = new DeckChangeResp();
-            response.status = 200;
+            response.status = (int)Error.success;
             response.deck_info = changeDeck;
             return response.ToJson();
         }

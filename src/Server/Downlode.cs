@@ -26,7 +26,7 @@ namespace Server.Service
             DownlodeResp response = new DownlodeResp();
             response.data = data;
             response.version = ProtocolProcessor.version;
-            response.status = 200;
+            response.status = (int)Error.success;
             return response.ToJson();
         }
     }

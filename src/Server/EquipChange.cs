@@ -150,7 +150,7 @@ namespace Server.Service
         {
             SaveSQL();
             EquipChangeResp response = new EquipChangeResp();
-            response.status = 200;
+            response.status = (int)Error.success;
             response.equipment = equipment;
             response.deck_unit_info = deck_unit_info;
             response.change_equipment = change_equipment;

@@ -275,7 +275,7 @@ namespace Server.Service
             resp.reset_shop_item = resetShopItem;
             resp.shop_item = shopItem;
 
-            resp.status = 200;
+            resp.status = (int)Error.success;
 
             return resp.ToJson();
         }

@@ -59,7 +59,7 @@ namespace Server.Service
             SaveSQL();
 
             NicknameChangeResp resp = new NicknameChangeResp();
-            resp.status = 200;
+            resp.status = (int)Error.success;
             resp.nickname = user.nickname;
             resp.cash = (ulong)(user.free_cash + user.pay_cash);
 

@@ -19,7 +19,7 @@ namespace Server.Service
         private string makeResp()
         {
             UseItemResp resp = new UseItemResp();
-            resp.status = 200;
+            resp.status = (int)Error.success;
 
             return resp.ToJson();
         }
