@@ -12,7 +12,7 @@ WebApplication app = WebApplication.Create(args);
 // POST /{protocol number}, body: the request JSON
 app.MapPost("/{protocol:int}", async (int protocol, HttpRequest request) =>
     Results.Text(ProtocolProcessor.Process(protocol, await new StreamReader(request.Body).ReadToEndAsync()), "application/json"));
-app.MapGet("/spin", Spin.Main);
+app.MapGet("/spin", Spin.Index);
 app.MapPost("/spin/random", Spin.Random);
 
 app.Run();

@@ -118,7 +118,7 @@ namespace Server.HTML
 </body>
 </html>
 ";
-        public static async Task Main(HttpContext context)
+        public static async Task Index(HttpContext context)
         {
             await context.Response.WriteAsync(html);
         }
