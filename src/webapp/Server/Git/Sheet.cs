@@ -28,7 +28,7 @@ public class Sheet
 
     public Sheet(Sheet sheet)
     {
-        _name = new string(sheet.name);
+        _name = sheet.name;
         _variable = [..sheet.variable];
         _dataEnum = [..sheet.dataEnum];
         _type = [..sheet.type];
